@@ -1,6 +1,5 @@
 using System;
 
-using Spring.Core.TypeResolution;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Context;
 using VALRELIO.Runtime.Common.Logging;

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Threading;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Core.Metadata;
-using VALRELIO.Runtime.Core.Service;
 using VALRELIO.Runtime.Config;
 
 namespace VALRELIO.Runtime.Core.Loaders

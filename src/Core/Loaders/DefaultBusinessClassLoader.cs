@@ -7,11 +7,7 @@ using System.Reflection;
 using System.Security.Permissions;
 using System.Xml.Serialization;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Caching;
-using VALRELIO.Runtime.Common.Exceptions;
-using VALRELIO.Runtime.Common.ListExtension;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Common.Utility;
 
 namespace VALRELIO.Runtime.Core.Loaders
 {

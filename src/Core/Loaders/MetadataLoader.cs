@@ -2,8 +2,6 @@ using System.IO;
 using System.Reflection;
 using System.Security.Permissions;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Caching;
-using VALRELIO.Runtime.Common.ListExtension;
 using VALRELIO.Runtime.Metadata.Model;
 
 namespace VALRELIO.Runtime.Core.Loaders

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Metadata.Engine;
-using VALRELIO.Runtime.Common.ListExtension;
 
 using System.IO;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Exceptions;
 
 namespace VALRELIO.Runtime.Core.Loaders
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using Spring.Core.TypeResolution;
-using Spring.Data.Core;
 using Spring.Transaction;
 using Spring.Transaction.Support;
 using Spring.Transaction.TxScope;

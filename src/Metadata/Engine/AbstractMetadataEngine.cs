@@ -6,7 +6,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
     using VALRELIO.Runtime.Metadata.Engine.Containers;
     using VALRELIO.Runtime.Metadata.Model;
     using VALRELIO.Runtime.Metadata.ModelTree;
-    using VALRELIO.Runtime.Metadata.Utils.SerializerRegisterInformations;
+    using static VALRELIO.Runtime.Metadata.Utils.SerializerRegisterInformations;
 
     /// <summary>
     /// 抽象的元数据引擎，基本的元数据引擎由容器组成，本类定义了转发顺序

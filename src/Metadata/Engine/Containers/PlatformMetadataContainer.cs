@@ -8,7 +8,7 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
     using VALRELIO.Runtime.Common.Logging;
     using VALRELIO.Runtime.Metadata.Engine.Serialization;
     using VALRELIO.Runtime.Metadata.Model;
-    using VALRELIO.Runtime.Metadata.Utils.SerializerRegisterInformations;
+    using static VALRELIO.Runtime.Metadata.Utils.SerializerRegisterInformations;
 
     /// <summary>
     /// 平台带的元数据存储器

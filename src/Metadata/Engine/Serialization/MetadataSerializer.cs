@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml;
 using XStream.Core;
 using VALRELIO.Runtime.Common.Logging;
+using VALRELIO.Runtime.Common.XStreamExtension;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Utils;
 using VALRELIO.Runtime.MetadataEngine.Engine.Serialization;
