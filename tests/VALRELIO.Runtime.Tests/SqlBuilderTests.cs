@@ -18,5 +18,17 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal("DELETE FROM orders\nWHERE (id = @id)",
                 builder.DELETE_FROM("orders").WHERE("id = @id").SQL());
         }
+
+        [Fact]
+        public void GroupsConditionsWithAndOrAndResetsAfterSql()
+        {
+            SqlBuilder builder = new SqlBuilder();
+            builder.SELECT_DISTINCT("name").FROM("orders").WHERE("a = 1").WHERE("b = 2").OR().WHERE("c = 3")
+                .GROUP_BY("name").HAVING("COUNT(*) > 1").AND().HAVING("MAX(id) < 9");
+            Assert.Equal("SELECT DISTINCT name\nFROM orders\nWHERE (a = 1 AND b = 2) \nOR (c = 3)\nGROUP BY name\nHAVING (COUNT(*) > 1) \nAND (MAX(id) < 9)",
+                builder.SQL());
+            Assert.Null(builder.SQL());
+            Assert.Equal("SELECT id\nFROM orders", builder.SELECT("id").FROM("orders").SQL());
+        }
     }
 }
