@@ -78,7 +78,7 @@ namespace VALRELIO.Runtime.Core
                 RequestContext requestContext = DataContextManager.RequestContext;
                 if (requestContext != null && requestContext.ClientCulture != null)
                 {
-                    return GetCultureKey(requestContext.ClientCulture);
+                    return GetCultureKey(requestContext.ClientCulture) ?? _defaultCultureKey;
                 }
                 return _defaultCultureKey;
             }

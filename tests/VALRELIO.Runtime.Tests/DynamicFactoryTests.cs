@@ -1,4 +1,7 @@
+// Calls to the [Conditional("DEBUG")] SaveAssembly are kept only where DEBUG is defined.
+#define DEBUG
 using System;
+using System.IO;
 using System.Reflection.Emit;
 using VALRELIO.Runtime.Core.Emit;
 using Xunit;
@@ -72,6 +75,26 @@ namespace VALRELIO.Runtime.Tests
         }
     }
 
+    /// <summary>
+    /// A caller's generator that emits with the generator's IL helpers.
+    /// </summary>
+    public abstract class DefaultValueGenerator : DynamicTypeGenerator
+    {
+        private DefaultValueGenerator()
+            : base(null, null)
+        {
+        }
+
+        public static T Default<T>()
+        {
+            DynamicMethod method = new DynamicMethod("Default", typeof(T), Type.EmptyTypes);
+            ILGenerator gen = method.GetILGenerator();
+            GetTypeDefaultValue(gen, typeof(T), gen.DeclareLocal(typeof(T)));
+            gen.Emit(OpCodes.Ret);
+            return ((Func<T>)method.CreateDelegate(typeof(Func<T>)))();
+        }
+    }
+
     public class DynamicFactoryTests
     {
         [Fact]
@@ -86,6 +109,14 @@ namespace VALRELIO.Runtime.Tests
             Assert.Same(factory.FactoryOf(typeof(Product)), factory.FactoryOf(typeof(Product)));
             Assert.Equal(7, ((Product)factory.Create(typeof(Product), "ink", 7)).Quantity);
             Assert.Null(factory.FactoryOf("no type"));
+
+            // A DEBUG caller writes the generated assembly to disk.
+            ProductAssemblyGenerator.Instance.SaveAssembly();
+            Assert.True(File.Exists("VALRELIO.Runtime.Tests.Dynamic.dll"));
+            File.Delete("VALRELIO.Runtime.Tests.Dynamic.dll");
+
+            // The default value of a struct is pushed once.
+            Assert.Equal(default(DateTime), DefaultValueGenerator.Default<DateTime>());
         }
     }
 }

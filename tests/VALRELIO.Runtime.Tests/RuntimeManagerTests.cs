@@ -66,6 +66,9 @@ namespace VALRELIO.Runtime.Tests
 
                 DataContextManager.RequestContext = new RequestContext { ClientCulture = CultureInfo.GetCultureInfo("zh-TW") };
                 Assert.Equal("zh_TW", system.CurrentCultureKey);
+                // A client culture that is not supported falls back to the default.
+                DataContextManager.RequestContext = new RequestContext { ClientCulture = CultureInfo.GetCultureInfo("fr-FR") };
+                Assert.Equal("en", system.CurrentCultureKey);
                 DataContextManager.RequestContext = null;
 
                 // The duplicate handler is dropped; the parallel listener ran on a pool thread.

@@ -106,9 +106,13 @@ namespace VALRELIO.Runtime.Core.Databases
             // An unknown or unconfigured name gives null after an error log rather than throwing,
             // so callers must check the result.
             IGTPDbProvider provider = null;
-            if (dbProviders.ContainsKey(dsName))
+            // The lock of Init, so a lookup waits for a refresh to finish refilling the table.
+            lock (this)
             {
-                provider = (IGTPDbProvider)dbProviders[dsName];
+                if (dbProviders.ContainsKey(dsName))
+                {
+                    provider = (IGTPDbProvider)dbProviders[dsName];
+                }
             }
             if (provider == null)
             {

@@ -30,11 +30,11 @@ namespace VALRELIO.Runtime.Core.Emit
             asmName.Name = dynamicAssemblyName;
             asmName.Version = Assembly.GetExecutingAssembly().GetName().Version;
             AssemblyBuilderAccess access;
-			// Run-only access keeps the assembly in memory; it cannot be written to disk in this
-			// mode.
-			access = AssemblyBuilderAccess.Run;
+			// Run-and-save access with a module that has a file name lets SaveAssembly write the
+			// assembly to disk.
+			access = AssemblyBuilderAccess.RunAndSave;
             _asmBuilder = System.AppDomain.CurrentDomain.DefineDynamicAssembly(asmName, access);
-            _modBuilder = _asmBuilder.DefineDynamicModule(dynamicAssemblyName);
+            _modBuilder = _asmBuilder.DefineDynamicModule(dynamicAssemblyName, dynamicAssemblyName + ".dll");
             // The assembly is registered by full name so it can be found by name later; a second
             // generator with the same name and version makes this Add throw.
             SystemInfo.DynamicAssemblies.Add(_asmBuilder.GetName().FullName,_asmBuilder);
@@ -69,7 +69,7 @@ namespace VALRELIO.Runtime.Core.Emit
         [Conditional("DEBUG")]
         public void SaveAssembly()
         {
-			// Only compiled into DEBUG builds; with Run-only access the save is not available.
+			// Only called from DEBUG builds; the file goes to the current directory.
 			_asmBuilder.Save(_asmBuilder.GetName().Name + ".dll");		
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using VALRELIO.Runtime.Core;
 
 namespace VALRELIO.Runtime.Core.Emit
@@ -35,7 +36,7 @@ namespace VALRELIO.Runtime.Core.Emit
         /// </summary>
         public DynamicObjectFactory()
         {
-            _factories = new Dictionary<object, Pair>();
+            _factories = new ConcurrentDictionary<object, Pair>();
         }
 
         /// <summary>
@@ -68,8 +69,8 @@ namespace VALRELIO.Runtime.Core.Emit
             Pair pair = GetPair(key);
 
             // The arguments must match ArgumentTypes in count and order, or the emitted cast,
-            // unbox or index throws.
-            object obj = pair.Factory.CreateInstance(arguments);
+            // unbox or index throws. A key without types has no factory and gives null.
+            object obj = pair.Factory == null ? null : pair.Factory.CreateInstance(arguments);
 			return obj;
         }
 
@@ -79,8 +80,9 @@ namespace VALRELIO.Runtime.Core.Emit
         protected Pair GetPair(object key)
         {
             Pair pair;
-            // Double-checked lookup: the first read is unlocked, and the second read under the
-            // lock stops two threads from building and adding the same key.
+            // Double-checked lookup: the first read is unlocked, which the concurrent dictionary
+            // allows, and the second read under the lock stops two threads from building and
+            // adding the same key.
             if (!_factories.TryGetValue(key, out pair))
             {
                 // The lock is on the type, so all factory instances share it and build one at a

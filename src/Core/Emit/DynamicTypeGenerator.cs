@@ -277,7 +277,7 @@ namespace VALRELIO.Runtime.Core.Emit
 					gen.Emit(OpCodes.Ldarg_3);
 					break;
 				default:
-					gen.Emit(OpCodes.Ldarg_S, (int)position);
+					gen.Emit(OpCodes.Ldarg_S, (byte)position);
 					break;
 			}
 		}
@@ -300,7 +300,7 @@ namespace VALRELIO.Runtime.Core.Emit
 		protected static void StoreParameter(ILGenerator gen, int position)
 		{
 			// Starg_S takes a one-byte index, so only positions 0 to 255 can be stored.
-			gen.Emit(OpCodes.Starg_S, (int)position);
+			gen.Emit(OpCodes.Starg_S, (byte)position);
 		}
 
         #endregion
@@ -347,10 +347,6 @@ namespace VALRELIO.Runtime.Core.Emit
                 }
                 else
                 {
-                    // This first load leaves an extra value on the stack below the default value,
-                    // so the caller must account for two values.
-                    getGen.Emit(OpCodes.Ldloc, local);
-
                     // Initobj zeroes the local through its address, so the local must have type
                     // runtimeType.
                     getGen.Emit(OpCodes.Ldloca, local);

@@ -335,7 +335,10 @@ namespace VALRELIO.Runtime.Core.Loaders
             XmlSerializer ser = new XmlSerializer(typeof(BusinessAssemblyInfo));
             // Malformed XML makes Deserialize throw, so a bad descriptor is not reported as
             // AssemblyType.None.
-            return (BusinessAssemblyInfo)ser.Deserialize(stream);
+            using (stream)
+            {
+                return (BusinessAssemblyInfo)ser.Deserialize(stream);
+            }
         }
     }
 }

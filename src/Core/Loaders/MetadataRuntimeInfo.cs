@@ -135,7 +135,7 @@ namespace VALRELIO.Runtime.Core.Loaders
                     {
                         // Checks are not locked, so concurrent registrations for the same name and
                         // folder can race.
-                        if (_metadataLoader == null)
+                        if (_metadataLoader == null && loader != null)
                         {
                             logger.WriteTraceLog(LogLevel.Use, m => m("注册元数据: {0}, 元数据来源: {1}, 所属目录:{2}", _oThis._metadataName, loader.ResourceType, folder));
                             _metadataLoader = loader;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 using VALRELIO.Runtime.Common;
 
@@ -11,12 +12,12 @@ namespace VALRELIO.Runtime.Core.Loaders
     /// </summary>
     class MetadataRuntimeInfoDictionary
     {
-        private Dictionary<RuntimeClassInfoKey, MetadataRuntimeInfo> _metadataRuntimeMappings;
+        private ConcurrentDictionary<RuntimeClassInfoKey, MetadataRuntimeInfo> _metadataRuntimeMappings;
         private ReaderWriterLockSlim _lockSlim;
         public MetadataRuntimeInfoDictionary()
         {
             // Pre-sized for a large module set to avoid rehashing while the scan runs.
-            _metadataRuntimeMappings = new Dictionary<RuntimeClassInfoKey, MetadataRuntimeInfo>(10000);
+            _metadataRuntimeMappings = new ConcurrentDictionary<RuntimeClassInfoKey, MetadataRuntimeInfo>(Environment.ProcessorCount, 10000);
             _lockSlim = new ReaderWriterLockSlim();
         }
 
@@ -39,8 +40,7 @@ namespace VALRELIO.Runtime.Core.Loaders
 
         public IEnumerable<MetadataRuntimeInfo>GetAllRuntimeMetadataInfos()
         {
-            // This is a live view of the dictionary; enumerating it while a scan or Clear is
-            // running can throw.
+            // A snapshot of the values, taken when it is called.
             return _metadataRuntimeMappings.Values;
         }
 
@@ -61,8 +61,7 @@ namespace VALRELIO.Runtime.Core.Loaders
             RuntimeClassInfoKey key = new RuntimeClassInfoKey(metadataName);
 
             info = null;
-            // Reads are not locked, but creation is. A concurrent Add can still make this unlocked
-            // TryGetValue observe the dictionary partway through a change.
+            // Reads are not locked, which the concurrent dictionary allows, but creation is.
             if (!_metadataRuntimeMappings.TryGetValue(key, out info))
             {
                 if (createIfNotExisted)
@@ -75,7 +74,7 @@ namespace VALRELIO.Runtime.Core.Loaders
                         if (!_metadataRuntimeMappings.TryGetValue(key, out info))
                         {
                             info = new MetadataRuntimeInfo(metadataName);
-                            _metadataRuntimeMappings.Add(key, info);
+                            _metadataRuntimeMappings.TryAdd(key, info);
                             // The return value only reports whether an entry was created; callers
                             // use the out parameter.
                             return true;
@@ -154,7 +153,6 @@ namespace VALRELIO.Runtime.Core.Loaders
 
         public void Clear()
         {
-            // Not locked, so it must not run while lookups or a scan are in progress.
             _metadataRuntimeMappings.Clear();
         }
     }
