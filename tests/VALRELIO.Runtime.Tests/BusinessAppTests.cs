@@ -5,6 +5,8 @@ using System.Runtime.CompilerServices;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Core.Loaders;
 using VALRELIO.Runtime.Metadata.Engine;
+using VALRELIO.Runtime.Metadata.Engine.Containers;
+using VALRELIO.Runtime.Metadata.Engine.Storages;
 using VALRELIO.Runtime.Metadata.Model;
 using Xunit;
 
@@ -98,6 +100,14 @@ namespace VALRELIO.Runtime.Tests
 
                 int visited = 0;
                 engine.VisitObjects((IRootMetadataObject obj, ref bool cancel) => { visited++; cancel = true; }, RootObjectType.Entity);
+                Assert.Equal(1, visited);
+
+                // A visitor that stops in the first child container is not called by the next one.
+                CompositeMetadataContainer twice = new CompositeMetadataContainer("first", new RuntimeMetadataContainer(new RuntimeMetadataStorage()), false);
+                twice.AddContainer("second", new RuntimeMetadataContainer(new RuntimeMetadataStorage()));
+                twice.Refresh();
+                visited = 0;
+                twice.VisitObjects((IRootMetadataObject obj, ref bool cancel) => { visited++; cancel = true; }, RootObjectType.Entity);
                 Assert.Equal(1, visited);
 
                 Assert.Null(engine.TryGetObject("Demo.Missing"));

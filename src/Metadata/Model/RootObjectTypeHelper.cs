@@ -45,11 +45,13 @@ namespace VALRELIO.Runtime.Metadata.Model
                 if (extensions == null)
                 {
                     string[] types = Enum.GetNames(typeof(RootObjectType));
-                    extensions = new string[types.Length];
+                    string[] built = new string[types.Length];
                     for (int i = 0; i < types.Length; i++)
                     {
-                        extensions[i] = GetExtension(types[i]);
+                        built[i] = GetExtension(types[i]);
                     }
+                    // Published only when full, so another thread never sees empty entries.
+                    extensions = built;
                 }
                 return extensions;
             }

@@ -327,11 +327,13 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
         /// <param name="visitAction">元数据访问方法，返回false时中止遍历</param>
         public void VisitObjects(MetadataVisitAction visitAction)
         {
-            // Each child is visited in turn. A visitor returning false stops only the current
-            // child's walk, and the next child still runs.
+            // Each child is visited in turn. A visitor that cancels also stops the later children.
+            bool cancelled = false;
             foreach (var item in _innerContainers)
             {
-                item.Value.VisitObjects(visitAction);
+                item.Value.VisitObjects((IRootMetadataObject obj, ref bool cancel) => { visitAction(obj, ref cancel); cancelled = cancel; });
+                if (cancelled)
+                    break;
             }
         }
 
@@ -342,9 +344,12 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
         /// <param name="objectType">遍历类型</param>
         public void VisitObjects(MetadataVisitAction visitAction, RootObjectType objectType)
         {
+            bool cancelled = false;
             foreach (var item in _innerContainers)
             {
-                item.Value.VisitObjects(visitAction, objectType);
+                item.Value.VisitObjects((IRootMetadataObject obj, ref bool cancel) => { visitAction(obj, ref cancel); cancelled = cancel; }, objectType);
+                if (cancelled)
+                    break;
             }
         }
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Xml;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Metadata.Engine.Serialization;
@@ -205,7 +206,8 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
 				_logger = logger;
 				// Lookups ignore case, so "A.B" and "a.b" refer to one entry, which matches the
 				// case-insensitive name check in MetadataSerializer.Deserialize.
-				RootObjectPairs = new Dictionary<string, MetadataPair>(StringComparer.OrdinalIgnoreCase);
+				// Concurrent, so GetMetadataPair's unlocked read is safe while another thread adds.
+				RootObjectPairs = new ConcurrentDictionary<string, MetadataPair>(StringComparer.OrdinalIgnoreCase);
 				ObjectsByType = new SortedList<RootObjectType, IList<IRootMetadataObject>>();
 			}
 

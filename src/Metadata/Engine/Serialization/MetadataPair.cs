@@ -66,12 +66,12 @@ namespace VALRELIO.Runtime.Metadata.Engine.Serialization
                 object target = null;
 
                 // The IsAlive check is not atomic with reading Target. If the document is
-                // collected in between, target is null and the getter returns null.
+                // collected in between, target is null and the document is rebuilt.
                 if (_weakReference != null && _weakReference.IsAlive)
                 {                    
                     target = _weakReference.Target;
                 }
-                else
+                if (target == null)
                 {
                     lock (this)
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using VALRELIO.Runtime.Core.Loaders;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Logging;
@@ -23,25 +24,26 @@ namespace VALRELIO.Runtime.Metadata.Engine.Storages
         public RuntimeMetadataStorage()
         {
             // Ordinal, case-insensitive keys: two names that differ only in case count as the same
-            // entry, and the second Add during initialization throws.
-            _storageHash = new Dictionary<string, RuntimeMetadataStorageInfo>(
+            // entry, and the second Add during initialization throws. Concurrent, so the reads that
+            // the parallel workers make while others add are safe.
+            _storageHash = new ConcurrentDictionary<string, RuntimeMetadataStorageInfo>(
                            StringComparer.OrdinalIgnoreCase);
         }
 
         private void Initialize()
         {
-            // The table is emptied before the lock is taken, so a reader on another thread can see
-            // an empty or partly filled storage while a reload runs.
-            _storageHash.Clear();
+            // The table is emptied under the lock, so two reloads cannot mix their entries. A
+            // reader on another thread can still see an empty or partly filled storage meanwhile.
             lock (_storageHash)
             {
+                _storageHash.Clear();
                 MetadataRuntimeInfo[] informations = BusinessClassLoader.GetAllRuntimeMetadataInfos().ToArray();
                 var begin = logger.BeginWriteTraceLog(LogLevel.Trace, "Storage开始初始化");
                 try
                 {
                     var paralledLockObject = new Object();
-                    // Entries are built in parallel. Dictionary is not thread-safe, so every Add
-                    // goes through the shared lock object below.
+                    // Entries are built in parallel, and every Add goes through the shared lock
+                    // object below.
                     ParallelUtils.ParallelAndWaitAll(informations, (info) =>
                         {
                             MetadataLoader loader = info.GetMetadataLoader();
