@@ -133,8 +133,7 @@ namespace VALRELIO.Runtime.Core.Loaders
                 DoAction(folder,
                     () =>
                     {
-                        // Checks are not locked, so concurrent registrations for the same name and
-                        // folder can race.
+                        // Registrations for one name take turns under the lock of MetadataRuntimeInfo.
                         if (_metadataLoader == null && loader != null)
                         {
                             logger.WriteTraceLog(LogLevel.Use, m => m("注册元数据: {0}, 元数据来源: {1}, 所属目录:{2}", _oThis._metadataName, loader.ResourceType, folder));
@@ -286,12 +285,19 @@ namespace VALRELIO.Runtime.Core.Loaders
 
         internal void AddRuntimeType(MetadataRuntimeType key, LoadFolder folder, Type type, Dependency dependency)
         {
-            _first.AddRuntimeType(key, folder, type, dependency);
+            // Assemblies are scanned in parallel, so two of them may register the same name at once.
+            lock (this)
+            {
+                _first.AddRuntimeType(key, folder, type, dependency);
+            }
         }
 
         internal void SetMetadataLoader(LoadFolder folder, MetadataLoader loader, Dependency dependency)
         {
-            _first.SetMetadataLoader(folder, loader, dependency);
+            lock (this)
+            {
+                _first.SetMetadataLoader(folder, loader, dependency);
+            }
         }
     }
 }
