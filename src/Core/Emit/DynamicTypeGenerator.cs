@@ -127,7 +127,7 @@ namespace VALRELIO.Runtime.Core.Emit
 		{
 			// The name, object return and object[] parameter match IDynamicFactory.CreateInstance,
 			// which lets this final virtual method implement the interface.
-			MethodBuilder mb = factoryType.DefineMethod("CreateInstance", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(object), new Type[] { typeof(object[]) });
+			MethodBuilder mb = factoryType.DefineMethod("CreateInstance", METHOD_ATTRIBUTES, typeof(object), new Type[] { typeof(object[]) });
 			ParameterBuilder pbArgs = mb.DefineParameter(1, ParameterAttributes.None, "args");
 			
             this.CreateCreateInstanceMethod(dynamicType, parameterTypes, mb);
@@ -181,7 +181,7 @@ namespace VALRELIO.Runtime.Core.Emit
 			// The factory is named after the full name of the built type plus "Factory", so
 			// building a second factory for the same type in this module fails on the duplicate
 			// name.
-			TypeBuilder tbFactory = _modBuilder.DefineType(dynamicType.FullName + "Factory", TypeAttributes.Public | TypeAttributes.Serializable | TypeAttributes.AutoClass | TypeAttributes.BeforeFieldInit, typeof(object), new Type[] { typeof(IDynamicFactory) });
+			TypeBuilder tbFactory = _modBuilder.DefineType(dynamicType.FullName + "Factory", CLASS_ATTRIBUTES, typeof(object), new Type[] { typeof(IDynamicFactory) });
 			return tbFactory;
 		}
 

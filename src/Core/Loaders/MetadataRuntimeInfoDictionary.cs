@@ -55,7 +55,7 @@ namespace VALRELIO.Runtime.Core.Loaders
         {
             if (metadataName == null)
             {
-                throw new VALRELIORuntimeException("000007$INVALID_METADATA_NAME", "(null)");
+                throw new VALRELIORuntimeException(RuntimeErrorCode.INVALID_METADATA_NAME, "(null)");
             }
 
             RuntimeClassInfoKey key = new RuntimeClassInfoKey(metadataName);

@@ -128,7 +128,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
             if (metaObject == null)
             {
                 throw new VALRELIOMetadataException(
-                "000005$METADATA_NOT_EXIST", new object[] { fullName });
+                MetadataErrorCode.METADATA_NOT_EXIST, new object[] { fullName });
             }
 
             return metaObject;
@@ -179,7 +179,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
                 logger.WriteTraceLog(LogLevel.Error, string.Format("目标元数据类型与取到的元数据类型不匹配，元数据名称:{0}。期望类型为：{1}。实际类型为{2}",fullName, typeof(T).FullName, metaObject.GetType().FullName));
                 throw new VALRELIOMetadataException(
                     e,
-                    "000008$METADATA_TYPE_ERROR", new object[] { fullName, typeof(T).FullName, metaObject.GetType().FullName });
+                    MetadataErrorCode.METADATA_TYPE_ERROR, new object[] { fullName, typeof(T).FullName, metaObject.GetType().FullName });
             }
 
         }

@@ -163,12 +163,12 @@ namespace VALRELIO.Runtime.Metadata.Engine.Serialization
                 _logger.WriteTraceLog(LogLevel.ERROR, "反序列化元数据出错");
                 // Load, sink and XStream failures are all wrapped with the full name, so the
                 // caller sees which object failed.
-                throw new VALRELIOMetadataException(ex, "000004$DESERIALIZE_METADATA_FAILURE", metadataFullName, "==>" + ex.Message);
+                throw new VALRELIOMetadataException(ex, MetadataErrorCode.DESERIALIZE_METADATA_FAILURE, metadataFullName, "==>" + ex.Message);
             }
             if (!(deserializedObject is IRootMetadataObject))
             {
                 _logger.WriteTraceLog(LogLevel.ERROR, "元数据反序列化出错，反序列化得到的对象未实现IRootMetadataObject接口");
-                throw new VALRELIOMetadataException("000006$OBJECT_IS_NOT_ROOT_METADATA", deserializedObject.GetType().FullName);
+                throw new VALRELIOMetadataException(MetadataErrorCode.OBJECT_IS_NOT_ROOT_METADATA, deserializedObject.GetType().FullName);
             }
             IRootMetadataObject rootObject = deserializedObject as IRootMetadataObject;
 
