@@ -126,8 +126,8 @@ namespace VALRELIO.Runtime.Core
                 //然后再注册配置中的监听器
                 VALRELIO.Runtime.Config.VALRELIOConfiguration config = VALRELIO.Runtime.Config.VALRELIOConfigurationManager.VALRELIOConfiguration;
                 //是否存在listener 信息判断
-                bool exitConfig = config.IsExistSection(LISTENER);
-                if (!exitConfig)
+                bool existConfig = config.IsExistSection(LISTENER);
+                if (!existConfig)
                 {
                     logger.WriteTraceLog(LogLevel.Info, "没有配置LISTENER信息 模块名称：listener");
                 }

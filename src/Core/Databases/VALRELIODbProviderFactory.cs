@@ -127,10 +127,10 @@ namespace VALRELIO.Runtime.Core.Databases
         /// </summary>
         public static string[] DataSourceNames
         {
-            get { return Instance.InternalDataSouceNames; }
+            get { return Instance.InternalDataSourceNames; }
         }
 
-        private string[] InternalDataSouceNames
+        private string[] InternalDataSourceNames
         {
             get
             {
@@ -204,8 +204,8 @@ namespace VALRELIO.Runtime.Core.Databases
             var nvColl = cfg.Values;
             // The keys are sorted so the same settings always give the same connection string. For
             // example, {User=a, Server=b} becomes "Server=b;User=a".
-            var ss = new SortedSet(nvColl.Keys);
-            foreach (string k in ss)
+            var sortedKeys = new SortedSet(nvColl.Keys);
+            foreach (string k in sortedKeys)
             {
                 // A separator goes only between pairs, so there is neither a leading nor a
                 // trailing ';'. Values are appended as they are, without quoting.

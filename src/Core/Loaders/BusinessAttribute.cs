@@ -11,14 +11,12 @@ namespace VALRELIO.Runtime.Core.Loaders
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="fullName">元数据名称</param>
-        /// <param name="metadataName">运行时类型</param>
-        public BusinessAttribute(string fullName, MetadataRuntimeType metadataName)
+        /// <param name="metadataName">元数据名称</param>
+        /// <param name="runtimeType">运行时类型</param>
+        public BusinessAttribute(string metadataName, MetadataRuntimeType runtimeType)
         {
-            // The fullName argument becomes MetadataName and the second argument becomes
-            // RuntimeType, whatever their parameter names suggest.
-            this.MetadataName = fullName;
-            this.RuntimeType = metadataName;
+            this.MetadataName = metadataName;
+            this.RuntimeType = runtimeType;
         }
 
         /// <summary>

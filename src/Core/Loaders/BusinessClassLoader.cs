@@ -422,7 +422,7 @@ namespace VALRELIO.Runtime.Core.Loaders
 
             Assembly asm = null;
 
-            long localLogIndex = logger.BeginWriteTraceLog(LogLevel.Trace, m=>m("开始加载[{0}]下的程序集:{1}", folder, asmName.FullName));
+            long beginTick = logger.BeginWriteTraceLog(LogLevel.Trace, m=>m("开始加载[{0}]下的程序集:{1}", folder, asmName.FullName));
 
             try
             {
@@ -457,7 +457,7 @@ namespace VALRELIO.Runtime.Core.Loaders
             }
             finally
             {
-                logger.EndWriteTraceLog(localLogIndex, LogLevel.Trace, m => m("[{0}]下的程序集[{1}]加载完成，{2}", folder, asmName.FullName,asm!=null ? "找到目标程序集":"未找到目标程序集"));
+                logger.EndWriteTraceLog(beginTick, LogLevel.Trace, m => m("[{0}]下的程序集[{1}]加载完成，{2}", folder, asmName.FullName,asm!=null ? "找到目标程序集":"未找到目标程序集"));
             }
 
             return asm;

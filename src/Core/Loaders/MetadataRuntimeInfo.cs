@@ -52,9 +52,9 @@ namespace VALRELIO.Runtime.Core.Loaders
             /// <summary>
             /// Initializes a new instance of the <see cref="MetadataRuntimeItemInfo"/> class.
             /// </summary>
-            internal MetadataRuntimeItemInfo(MetadataRuntimeInfo oThis, LoadFolder folder)
+            internal MetadataRuntimeItemInfo(MetadataRuntimeInfo owner, LoadFolder folder)
             {
-                _oThis = oThis;
+                _owner = owner;
                 _folder = folder;
 
                 _types = new SortedList<MetadataRuntimeType, Type>();
@@ -64,7 +64,7 @@ namespace VALRELIO.Runtime.Core.Loaders
 
             #region LoadFolder
             private LoadFolder _folder;
-            private MetadataRuntimeInfo _oThis;
+            private MetadataRuntimeInfo _owner;
             #endregion
 
             #region GetRuntimeType
@@ -115,12 +115,12 @@ namespace VALRELIO.Runtime.Core.Loaders
                         // kind in another folder lives in another link and shadows it instead.
                         if (_types.ContainsKey(key))
                         {
-                            throw new Metadata.Engine.VALRELIOMetadataException("000020", _oThis._metadataName,
+                            throw new Metadata.Engine.VALRELIOMetadataException("000020", _owner._metadataName,
                                 folder, key, _types[key].AssemblyQualifiedName, type.AssemblyQualifiedName);
                         }
                         _types.Add(key, type);
 
-                        AddDenpendency(dependency);
+                        AddDependency(dependency);
                     },
                     (info) =>
                     {
@@ -136,25 +136,25 @@ namespace VALRELIO.Runtime.Core.Loaders
                         // Registrations for one name take turns under the lock of MetadataRuntimeInfo.
                         if (_metadataLoader == null && loader != null)
                         {
-                            logger.WriteTraceLog(LogLevel.Use, m => m("注册元数据: {0}, 元数据来源: {1}, 所属目录:{2}", _oThis._metadataName, loader.ResourceType, folder));
+                            logger.WriteTraceLog(LogLevel.Use, m => m("注册元数据: {0}, 元数据来源: {1}, 所属目录:{2}", _owner._metadataName, loader.ResourceType, folder));
                             _metadataLoader = loader;
                         }
                         else if (loader != null)
                         {
                             if (_metadataLoader.Priority < loader.Priority)
                             {
-                                logger.WriteTraceLog(LogLevel.Use, m => m("覆盖元数据: {0}, 元数据来源: {1}, 所属目录:{2}", _oThis._metadataName, loader.ResourceType, folder));
+                                logger.WriteTraceLog(LogLevel.Use, m => m("覆盖元数据: {0}, 元数据来源: {1}, 所属目录:{2}", _owner._metadataName, loader.ResourceType, folder));
                                 _metadataLoader = loader;
                             }
                             else if (_metadataLoader.Priority == loader.Priority)
                             {
                                 //要求检测到重复定义元数据源便引发异常
                                 throw new Metadata.Engine.VALRELIOMetadataException("000021",
-                                    _metadataLoader.ResourceType, _oThis._metadataName);
+                                    _metadataLoader.ResourceType, _owner._metadataName);
                             }
                         }
 
-                        AddDenpendency(dependency);
+                        AddDependency(dependency);
                     },
                     (info) =>
                     {
@@ -162,7 +162,7 @@ namespace VALRELIO.Runtime.Core.Loaders
                     });
             }
 
-            private void AddDenpendency(Dependency dependency)
+            private void AddDependency(Dependency dependency)
             {
                 _dependencys.Add(dependency);
             }
@@ -185,7 +185,7 @@ namespace VALRELIO.Runtime.Core.Loaders
                 {
                     if (_next == null)
                     {
-                        _next = new MetadataRuntimeItemInfo(_oThis, folder);
+                        _next = new MetadataRuntimeItemInfo(_owner, folder);
                     }
 
                     falseAction(_next);
@@ -199,42 +199,42 @@ namespace VALRELIO.Runtime.Core.Loaders
             /// <returns></returns>
             public Stream GetStream()
             {
-                Stream loader = null;
+                Stream stream = null;
 
                 //由上一级监视器进行连接
                 if (_metadataLoader != null)
                 {
-                    loader = _metadataLoader.GetStream();
+                    stream = _metadataLoader.GetStream();
                 }
 
                 //再由本监视器进行连接
-                if (loader == null && _next != null)
+                if (stream == null && _next != null)
                 {
-                    loader = _next.GetStream();
+                    stream = _next.GetStream();
                 }
 
-                return loader;
+                return stream;
             }
 
             public Stream GetStream(LoadFolder folder)
             {
-                Stream loader = null;
+                Stream stream = null;
 
                 //被指定目录中取流
                 if (_folder == folder)
                 {
                     if (_metadataLoader != null)
                     {
-                        loader = _metadataLoader.GetStream();
+                        stream = _metadataLoader.GetStream();
                     }
                 }
                 //再由当前目录监视器开始进行查找
                 else if (_next != null)
                 {
-                    loader = _next.GetStream(folder);
+                    stream = _next.GetStream(folder);
                 }
 
-                return loader;
+                return stream;
             }
 
             public MetadataLoader GetMetadataLoader()

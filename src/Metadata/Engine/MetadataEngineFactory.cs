@@ -42,13 +42,13 @@ namespace VALRELIO.Runtime.Metadata.Engine
 				lock (syncObj) {
 					if (_engine == null)
 					{
-						_engine = CreateMeatadataEngine();
+						_engine = CreateMetadataEngine();
 					}
 				}
 			}
 		}
 
-		private static AbstractMetadataEngine CreateMeatadataEngine()
+		private static AbstractMetadataEngine CreateMetadataEngine()
 		{
 			IMetadataStorage runtimeStorage = new RuntimeMetadataStorage();
 			CompositeMetadataContainer compositeContainer = new CompositeMetadataContainer(
@@ -92,7 +92,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
 					}
 					else
 					{
-						engine = CreateMeatadataEngine();
+						engine = CreateMetadataEngine();
 						tableList[key] = engine;
 					}
 				}

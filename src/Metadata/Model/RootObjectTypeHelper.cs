@@ -18,8 +18,8 @@ namespace VALRELIO.Runtime.Metadata.Model
         /// </summary>
         public static RootObjectType GetRootObjectType(string fileName)
         {
-            int mstPos = fileName.IndexOf(".metadata.");
-            string type = fileName.Substring(mstPos + ".metadata.".Length);
+            int markerIndex = fileName.IndexOf(".metadata.");
+            string type = fileName.Substring(markerIndex + ".metadata.".Length);
             return (RootObjectType)(Enum.Parse(typeof(RootObjectType), type, true));
         }
 
@@ -66,10 +66,10 @@ namespace VALRELIO.Runtime.Metadata.Model
         {
             FileInfo info = new FileInfo(fileName);
             fileName = info.Name;
-            int mstPos = fileName.IndexOf(".metadata.");
-            if (mstPos > 0)
+            int markerIndex = fileName.IndexOf(".metadata.");
+            if (markerIndex > 0)
             {
-                return fileName.Substring(0, mstPos);
+                return fileName.Substring(0, markerIndex);
             }
             return null;
         }

@@ -68,22 +68,22 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
             MetadataSerializer metadataSerializer = MetadataSerializer.Instance;
 
             Assembly assembly = SerializerRegisterInformation.GetType().Assembly;
-            var piArray = assembly.GetManifestResourceNames();
-            foreach (var resourceName in piArray)
+            var resourceNames = assembly.GetManifestResourceNames();
+            foreach (var resourceName in resourceNames)
             {
                 // The namespace prefix is removed before the test so that only ".metadata." inside
                 // the resource path selects a resource; the namespace text itself cannot match it.
                 if (resourceName.Replace(PLATFORM_METADATA_NAMESPACE, string.Empty).Contains(".metadata."))
                 {
-                    var pf1 = RootObjectTypeHelper.GetRootObjectFullName(resourceName);
+                    var fullName = RootObjectTypeHelper.GetRootObjectFullName(resourceName);
                     // ".InternalMetadata" is stripped so that embedded objects are registered
                     // under their public full name.
-                    pf1 = pf1.Replace(".InternalMetadata", "");
-                    var pType =
+                    fullName = fullName.Replace(".InternalMetadata", "");
+                    var objectType =
                         RootObjectTypeHelper.GetRootObjectType(resourceName);
                     var stream = assembly.GetManifestResourceStream(resourceName);
-                    var metadataPair = metadataSerializer.Deserialize(stream, pf1,
-                                                                              pType, this.Engine);
+                    var metadataPair = metadataSerializer.Deserialize(stream, fullName,
+                                                                              objectType, this.Engine);
                     // The engine is attached and AfterLoad is run before the object is indexed, so
                     // lookups never see a half-initialised object.
                     metadataPair.SetEngine(this.Engine);

@@ -248,13 +248,13 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
 				if (RootObjectPairs.ContainsKey(fullName))
 				{
 					MetadataPair metadataPair = RootObjectPairs[fullName];
-					IList<IRootMetadataObject> _object;
-					IRootMetadataObject _value = metadataPair.MetadataObject;
+					IList<IRootMetadataObject> typeObjects;
+					IRootMetadataObject rootObject = metadataPair.MetadataObject;
 					
 					// The object is removed from its type list as well, so both indexes stay
 					// consistent with each other.
-					if (ObjectsByType.TryGetValue(_value.ObjectType, out _object) && _object != null && _object.Count > 0) {
-						_object.Remove(_value);
+					if (ObjectsByType.TryGetValue(rootObject.ObjectType, out typeObjects) && typeObjects != null && typeObjects.Count > 0) {
+						typeObjects.Remove(rootObject);
 					}
 					RootObjectPairs.Remove(fullName);
 					return metadataPair;

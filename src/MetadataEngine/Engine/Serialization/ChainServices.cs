@@ -58,20 +58,18 @@ namespace VALRELIO.Runtime.MetadataEngine.Engine.Serialization
 		/// <returns>插入对象的索引</returns>
 		public static int InsertSink(ISerializationSink baseSink, ISerializationSink targetSink, bool before)
 		{
-			bool found = false;
-
 			// A null base sink, or one that is not in the list, means targetSink is appended at
 			// the end.
-			found = (baseSink == null);
+			bool appendAtEnd = (baseSink == null);
 
 			int pos = 0;
-			if (!found)
+			if (!appendAtEnd)
 			{
 				pos = _sinkList.IndexOf(baseSink);
-				found = (pos < 0);
+				appendAtEnd = (pos < 0);
 			}
 
-			if (found)
+			if (appendAtEnd)
 			{
 				AddSink(targetSink);
 				return _sinkList.Count - 1;
