@@ -23,7 +23,7 @@ namespace VALRELIO.Runtime.Core
         private bool _isDisposed = false;
 
         public RuntimeInstance()
-            : this((IRuntimeListenerManager)null)
+            : this(null)
         {
         }
 
@@ -67,7 +67,7 @@ namespace VALRELIO.Runtime.Core
                 //初始化业务类加载器
                 Loaders.BusinessClassLoader.Init();
 
-                //★★★★第二步：启动所有监听器
+                //启动所有监听器
 
                 _listenerManager.StartListener();
         

@@ -103,9 +103,8 @@ namespace VALRELIO.Runtime.Core
             {
                 // Returns a copy in sorted key order, so changing the array does not affect the
                 // stored cultures.
-                var tmp = _supportCultures;
-                CultureInfo[] cultures = new CultureInfo[tmp.Count];
-                tmp.Values.CopyTo(cultures, 0);
+                CultureInfo[] cultures = new CultureInfo[_supportCultures.Count];
+                _supportCultures.Values.CopyTo(cultures, 0);
                 return cultures;
             }
         }
@@ -142,9 +141,8 @@ namespace VALRELIO.Runtime.Core
         {
             get
             {
-                var tmp = _supportCultures;
-                string[] array = new String[tmp.Count];
-                tmp.Keys.CopyTo(array, 0);
+                string[] array = new String[_supportCultures.Count];
+                _supportCultures.Keys.CopyTo(array, 0);
                 return array;
             }
         }
@@ -239,11 +237,11 @@ namespace VALRELIO.Runtime.Core
         {
             for (int i = 0; i < DEFAULT_LANGUAGES.Length; i++)
             {
-                String lanRes = DEFAULT_LANGUAGES[i];
-                String normalizeName = GetNormalizedCultureName(lanRes);
+                String cultureName = DEFAULT_LANGUAGES[i];
+                String normalizeName = GetNormalizedCultureName(cultureName);
                 if (!_supportCultures.ContainsKey(normalizeName))
                 {
-                    _supportCultures.Add(normalizeName, CultureInfo.GetCultureInfo(DEFAULT_LANGUAGES[i]));
+                    _supportCultures.Add(normalizeName, CultureInfo.GetCultureInfo(cultureName));
                 }
                 if(i==0)
                 {
@@ -280,8 +278,7 @@ namespace VALRELIO.Runtime.Core
             for (int i = 0; i < cultures.Length; i++)
             {
                 string item = cultures[i];
-                CultureInfo cul = null;
-                cul = CultureInfo.GetCultureInfo(item);
+                CultureInfo cul = CultureInfo.GetCultureInfo(item);
                 string cultureKey = GetNormalizedCultureName(item);
                 _supportCultures.Add(cultureKey, cul);
                 if (i == 0)
@@ -359,7 +356,7 @@ namespace VALRELIO.Runtime.Core
             RequestContext requestContext = DataContextManager.RequestContext;
             if (requestContext != null)
             {
-                CultureInfo locale = DataContextManager.RequestContext.ClientCulture;
+                CultureInfo locale = requestContext.ClientCulture;
                 // The client culture is returned only when it matches a supported culture;
                 // otherwise the default is used.
                 if (locale != null && GetCultureKey(locale) != null)

@@ -280,7 +280,7 @@ namespace VALRELIO.Runtime.Core.Databases
                     string last = "________";
                     for (int i = 0, n = parts.Count; i < n; i++)
                     {
-                        string part = (string)parts[i];
+                        string part = parts[i];
                         // No default conjunction is added next to an AND/OR marker, so
                         // WHERE("a").WHERE("b") gives "(a AND b)", while a marker between them
                         // replaces the AND.

@@ -29,11 +29,9 @@ namespace VALRELIO.Runtime.Core.Emit
             AssemblyName asmName = new AssemblyName();
             asmName.Name = dynamicAssemblyName;
             asmName.Version = Assembly.GetExecutingAssembly().GetName().Version;
-            AssemblyBuilderAccess access;
 			// Run-and-save access with a module that has a file name lets SaveAssembly write the
 			// assembly to disk.
-			access = AssemblyBuilderAccess.RunAndSave;
-            _asmBuilder = System.AppDomain.CurrentDomain.DefineDynamicAssembly(asmName, access);
+            _asmBuilder = System.AppDomain.CurrentDomain.DefineDynamicAssembly(asmName, AssemblyBuilderAccess.RunAndSave);
             _modBuilder = _asmBuilder.DefineDynamicModule(dynamicAssemblyName, dynamicAssemblyName + ".dll");
             // The assembly is registered by full name so it can be found by name later; a second
             // generator with the same name and version makes this Add throw.

@@ -70,8 +70,7 @@ namespace VALRELIO.Runtime.Core.Emit
 
             // The arguments must match ArgumentTypes in count and order, or the emitted cast,
             // unbox or index throws. A key without types has no factory and gives null.
-            object obj = pair.Factory == null ? null : pair.Factory.CreateInstance(arguments);
-			return obj;
+            return pair.Factory == null ? null : pair.Factory.CreateInstance(arguments);
         }
 
         /// <summary>

@@ -113,8 +113,7 @@ namespace VALRELIO.Runtime.Core.Emit
 		    TypeBuilder tbFactory = this.GetUninitializedTypeFactoryType(rawType);
 
 			this.CreateCreateInstanceMethod(rawType, tbFactory, parameterTypes);
-			Type factoryType = tbFactory.CreateType();
-			return factoryType;
+			return tbFactory.CreateType();
 		}
 
         /// <summary>
@@ -128,7 +127,7 @@ namespace VALRELIO.Runtime.Core.Emit
 			// The name, object return and object[] parameter match IDynamicFactory.CreateInstance,
 			// which lets this final virtual method implement the interface.
 			MethodBuilder mb = factoryType.DefineMethod("CreateInstance", METHOD_ATTRIBUTES, typeof(object), new Type[] { typeof(object[]) });
-			ParameterBuilder pbArgs = mb.DefineParameter(1, ParameterAttributes.None, "args");
+			mb.DefineParameter(1, ParameterAttributes.None, "args");
 			
             this.CreateCreateInstanceMethod(dynamicType, parameterTypes, mb);
 		}
@@ -181,8 +180,7 @@ namespace VALRELIO.Runtime.Core.Emit
 			// The factory is named after the full name of the built type plus "Factory", so
 			// building a second factory for the same type in this module fails on the duplicate
 			// name.
-			TypeBuilder tbFactory = _modBuilder.DefineType(dynamicType.FullName + "Factory", CLASS_ATTRIBUTES, typeof(object), new Type[] { typeof(IDynamicFactory) });
-			return tbFactory;
+			return _modBuilder.DefineType(dynamicType.FullName + "Factory", CLASS_ATTRIBUTES, typeof(object), new Type[] { typeof(IDynamicFactory) });
 		}
 
 		#endregion
@@ -289,7 +287,7 @@ namespace VALRELIO.Runtime.Core.Emit
         /// <param name="parameter">需要储存的参数建造者。</param>
 		protected static void StoreParameter(ILGenerator gen, ParameterBuilder parameter)
 		{
-			StoreParameter(gen, (int)parameter.Position);
+			StoreParameter(gen, parameter.Position);
 		}
 
         /// <summary>

@@ -42,8 +42,7 @@ namespace VALRELIO.Runtime.Core.Loaders
 
         protected override Type GetServiceInterfaceTypeInternal(string metadataName)
         {
-            Type runtimeClass = _cache.GetRuntimeClass(metadataName, MetadataRuntimeType.Interface);
-            return runtimeClass;
+            return _cache.GetRuntimeClass(metadataName, MetadataRuntimeType.Interface);
         }
 
         protected override Type GetEntityRuntimeTypeInternal(string metadataName)
@@ -58,9 +57,8 @@ namespace VALRELIO.Runtime.Core.Loaders
 
             // Entity takes precedence; Poco is used only when no Entity type is registered for
             // this name in any folder.
-            Type runtimeType = info.GetRuntimeType(MetadataRuntimeType.Entity)
+            return info.GetRuntimeType(MetadataRuntimeType.Entity)
                 ?? info.GetRuntimeType(MetadataRuntimeType.Poco);
-            return runtimeType;
         }
 
         protected override Type GetEnumRuntimeTypeInternal(string metadataName)

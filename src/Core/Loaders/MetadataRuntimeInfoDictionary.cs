@@ -60,7 +60,6 @@ namespace VALRELIO.Runtime.Core.Loaders
 
             RuntimeClassInfoKey key = new RuntimeClassInfoKey(metadataName);
 
-            info = null;
             // Reads are not locked, which the concurrent dictionary allows, but creation is.
             if (!_metadataRuntimeMappings.TryGetValue(key, out info))
             {

@@ -20,9 +20,9 @@ namespace VALRELIO.Runtime.Core.Transactions
         private static IGTPLog logger = VALRELIOLogManager.GetLogger<DefaultTransactionScope>();
 
         [ThreadStatic]
-        private static DefaultTransactionScope _current = default(DefaultTransactionScope);
+        private static DefaultTransactionScope _current;
         [ThreadStatic]
-        private static int _recursiveLevel = default(int);
+        private static int _recursiveLevel;
 
         private DefaultTransactionScope _preScope;
         private int _currentLevel;
@@ -58,7 +58,7 @@ namespace VALRELIO.Runtime.Core.Transactions
         #region 高层API
 
         public DefaultTransactionScope()
-            : this((ITransactionDefinition)null, false)
+            : this(null, false)
         {
         }
 

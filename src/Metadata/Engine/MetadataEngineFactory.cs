@@ -65,9 +65,8 @@ namespace VALRELIO.Runtime.Metadata.Engine
 			IMetadataContainer dynamicContainer = (IMetadataContainer) Activator.CreateInstance(containerType, dynamicStorage);
 			compositeContainer.AddContainer(containerType.FullName, dynamicContainer);
 
-			AbstractMetadataEngine tempEngine = new RuntimeMetadataEngine(compositeContainer);
 			logger.WriteSystemLog(LogLevel.INFO, "使用FullLoad加载元数据");
-			return tempEngine;
+			return new RuntimeMetadataEngine(compositeContainer);
 		}
 
 		/// <summary>
@@ -85,7 +84,6 @@ namespace VALRELIO.Runtime.Metadata.Engine
 				{
 					string key = typeof(MetadataEngineFactory).FullName + "._threadStaticInstance";
 					Hashtable tableList = RuntimeResolver.ThreadLocalStorage;
-					engine = null;
 					if (tableList[key] != null)
 					{
 						engine = (IMetadataEngine)tableList[key];
@@ -120,8 +118,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
 				else {
 					// Replacing the engine is supported only in thread-local mode. The static
 					// engine cannot be swapped.
-					System.NotSupportedException ex = new NotSupportedException();
-					throw ex;
+					throw new NotSupportedException();
 				}
 			}
 		}

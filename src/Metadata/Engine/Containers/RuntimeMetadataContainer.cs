@@ -153,14 +153,12 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
 
 		public override string[] GetFullNames()
 		{
-			string[] arr = Storage.GetFullNames();
-			return arr;
+			return Storage.GetFullNames();
 		}
 
 		public override string[] GetFullNames(RootObjectType objectType)
 		{
-			string[] arr = Storage.GetFullNames(objectType);
-			return arr;
+			return Storage.GetFullNames(objectType);
 		}
 
 		public override void VisitObjects(MetadataVisitAction visitAction)

@@ -59,7 +59,7 @@ namespace VALRELIO.Runtime.Metadata.Engine.Storages
                                        {
                                            MetadataType = type,
                                            MetadataFullName = fullName,
-                                           Loader = info.GetMetadataLoader(),
+                                           Loader = loader,
                                        };
                             lock (paralledLockObject)
                             {
@@ -76,7 +76,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Storages
                                 // InnerGetObjectPair reads it back by name.
                                 base.GetObjectPair(fullName);
                             }
-                            return;
                         }, (MetadataRuntimeInfo inf) =>
                         {
                             return String.Format("开始异步加载元数据:{0}", inf.MetadataName);

@@ -107,7 +107,6 @@ namespace VALRELIO.Runtime.MetadataEngine.Engine.Serialization
 
 		private static IList<ISerializationSink> GetReverseList()
 		{
-			IList<ISerializationSink> retVal = null;
 			if (_isDirty)
 			{
 				lock (_sinkList)
@@ -122,9 +121,7 @@ namespace VALRELIO.Runtime.MetadataEngine.Engine.Serialization
 				}
 			}
 
-			retVal = _reverseSinkList;
-
-			return retVal;
+			return _reverseSinkList;
 		}
 	}
 }
